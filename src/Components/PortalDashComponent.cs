@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework;
 using Celeste.Mod.TorsaNix.Entities;
 using Celeste.Mod.TorsaNix.Entities.Utils;
 using Celeste.Mod.Entities;
+using Vortex = Celeste.Mod.TorsaNix.Entities.Utils.Vortex;
 
 namespace Celeste.Mod.TorsaNix.Components;
 

@@ -8,7 +8,6 @@ using MonoMod;
 
 namespace Celeste.Mod.TorsaNix.Entities;
 
-[CustomEntity("TorsaNix/PlayerSpriteFlagController")]
 [Tracked(false)]
 public class PlayerSpriteFlagController : Entity
 {

@@ -141,8 +141,8 @@ class RegistryDecal : Decal
                     { this.MakePlayerAttach(0f, 0f, 1f, 1f, false, false, false, false, ""); } break;
                 // Only the first texture is used, so an empty textures list throws.
                 case "torsanix.debris":
-                    { string texture = textures[0];
-                        Add(new DebrisSpawner(texture, "event:/game/general/debris_dirt", false, false, false, "", false)); } break;
+                    { MTexture texture = textures[0];
+                        this.MakeDebrisSpawner(texture, "event:/game/general/debris_dirt", false, false, false, "", false); } break;
                 case "torsanix.move":
                     { this.MakeMove(0f, false, 1f, 1f); } break;
                 case "torsanix.cameraAttach":

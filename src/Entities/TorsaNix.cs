@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using Monocle;
-using MonoMod.ModInterop;
 using Celeste.Mod.TorsaNix.Module;
 using Celeste.Mod.TorsaNix.Entities.Controllers;
 using Celeste.Mod.Entities;

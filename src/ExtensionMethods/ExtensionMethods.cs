@@ -761,7 +761,7 @@ namespace Celeste.Mod.TorsaNix.ExtensionMethods
             {
                 foreach (var attribute in newDecal.attributeList)
                 {
-                    if (attribute.registry == "torsanix.random")
+                    if (attribute.registry == "torsanix.randomize")
                     {
                         switch (attribute.variable)
                         {

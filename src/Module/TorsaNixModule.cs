@@ -11,11 +11,8 @@ using Mono.Cecil;
 using MonoMod;
 using MonoMod.Cil;
 using Mono.Cecil.Cil;
-using MonoMod.ModInterop;
 using System;
 using System.Collections.Generic;
-using Celeste.Mod.UI;
-using Celeste.Mod.TorsaNix.Utils;
 
 namespace Celeste.Mod.TorsaNix.Module;
 

@@ -2,7 +2,6 @@ using System;
 using Monocle;
 using Celeste.Mod.Entities;
 using Microsoft.Xna.Framework;
-using static On.Celeste.LookoutBlocker;
 
 namespace Celeste.Mod.TorsaNix.Entities.Controllers;
 

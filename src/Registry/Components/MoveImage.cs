@@ -29,7 +29,7 @@ namespace Celeste.Mod.TorsaNix.Registry.Components {
 			PositionDelta = Calc.AngleToVector(d.Rotation, Amount);
 			PositionDelta.X *= Width;
 			PositionDelta.Y *= Height;
-			Vector2 pos = d.Position += PositionDelta;
+			Vector2 pos = d.Position + PositionDelta;
 
 			// When Locked, the texture is drawn unrotated, but the shift still follows the decal's
 			// rotation.

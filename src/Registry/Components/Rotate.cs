@@ -29,5 +29,28 @@ namespace Celeste.Mod.TorsaNix.Registry.Components {
 			OrigPosition = origPosition;
 		}
 
+		public override void Update() {
+			if (Flag == "" || SceneAs<Level>().Session.GetFlag(Flag)) {
+				Decal d = (Decal)Entity;
+				// Radians a second: the own speed plus the level's horizontal wind and the player's
+				// speed, times their rescaled factors. Moving right turns it clockwise.
+				float speed = RotationSpeed + AddWind * SceneAs<Level>().Wind.X;
+				if (Scene.Tracker.GetEntity<Player>() is Player player)
+					speed += AddX * player.Speed.X + AddY * player.Speed.Y;
+
+				// Turns in steps, one each Delay seconds, by the time gone since the last step. With
+				// no delay that is every frame. The timer only runs while the flag allows.
+				Timer += Engine.DeltaTime;
+				if (Timer >= Delay) {
+					// Rebuilds the base rotation by removing the turn made so far, so rotation changed
+					// elsewhere (another component on the same decal) is kept.
+					OrigRotation = RotationDelta != null ? d.Rotation - (float)RotationDelta : OrigRotation;
+					RotationDelta = (RotationDelta ?? 0f) + speed * Timer;
+					d.Rotation = OrigRotation + (float)RotationDelta;
+					Timer = 0f;
+				}
+			}
+			base.Update();
+		}
 	}
 }

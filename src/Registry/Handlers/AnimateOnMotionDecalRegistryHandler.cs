@@ -6,8 +6,8 @@ using Celeste.Mod.TorsaNix.ExtensionMethods;
 namespace Celeste.Mod.TorsaNix.Registry.Handlers;
 
 /// <summary>
-/// Animates the decal with its motion. The attribute names keep a leading underscore, and values
-/// are read as ints, so fractions like 0.5 can't be given.
+/// Animates the decal with its motion. Values are read as ints, so fractions like 0.5 can't be
+/// given.
 /// </summary>
 class AnimateOnMotionDecalRegistryHandler : DecalRegistryHandler
 {
@@ -20,9 +20,9 @@ class AnimateOnMotionDecalRegistryHandler : DecalRegistryHandler
 
     public override void Parse(XmlAttributeCollection xml)
     {
-        _multiplierX = Get<int>(xml, "_multiplierX", 1);
-        _multiplierY = Get<int>(xml, "_multiplierY", 1);
-        _distanceMultiplier = Get<int>(xml, "_distanceMultiplier", 0);
+        _multiplierX = Get<int>(xml, "multiplierX", 1);
+        _multiplierY = Get<int>(xml, "multiplierY", 1);
+        _distanceMultiplier = Get<int>(xml, "distanceMultiplier", 0);
         _stopAnimation = GetBool(xml, "stopAnimation", true);
     }
 

@@ -1,7 +1,6 @@
 using System;
 using Celeste.Mod.TorsaNix.ExtensionMethods;
 using Celeste.Mod.Registry.DecalRegistryHandlers;
-using MonoMod.ModInterop;
 using Monocle;
 
 namespace Celeste.Mod.TorsaNix.Registry.Handlers;
