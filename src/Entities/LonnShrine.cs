@@ -95,10 +95,10 @@ namespace Celeste.Mod.TorsaNix.Entities
         private float moveDelay;
 
         /// <summary>
-        /// Starts false and only becomes true at the end of a MoveRoutine. Returning and
-        /// deactivating both wait on it, so they cannot happen until the first slide has finished.
+        /// False while a MoveRoutine runs. Sliding, returning and deactivating all wait on it, so
+        /// they cannot happen until the current slide has finished.
         /// </summary>
-        private bool canMove = false;
+        private bool canMove = true;
 
         private Vector2 targetPosition;
 
