@@ -62,9 +62,7 @@ class PermanentPortalPropagator : Entity
     // never holds two. The player gets a fresh one as soon as one is consumed.
     if (level != null && (this.flag == "" || level.Session.GetFlag(this.flag)) && level.Tracker.GetEntity<Player>() is Player player && player.Dashes > 0 && player.Get<PortalDashComponent>() == null)
     {
-      // preserveState is passed as false here even though the refill's value is copied into this
-      // entity.
-      player.Add(new PortalDashComponent(false, spritePath, particleColor, particleColor2, speed, distance, cardinal));
+      player.Add(new PortalDashComponent(preserveState, spritePath, particleColor, particleColor2, speed, distance, cardinal));
     }
   }
 }
