@@ -35,7 +35,7 @@ static class Play {
     }
 
     public static Level Load(string mapXml, Player.IntroTypes intro = Player.IntroTypes.Respawn) {
-        string path = Path.Combine(Path.GetTempPath(), "torsanix-test-map.xml");
+        string path = Path.Combine(Path.GetTempPath(), $"torsanix-map-{Environment.ProcessId}.xml");
         File.WriteAllText(path, mapXml);
         output.GetStringBuilder().Clear();
         return Host.Load(path, intro);
@@ -43,7 +43,7 @@ static class Play {
 
     // Replaces the decal registry with the given <decal> entries.
     public static void Registry(string decals) {
-        string path = Path.Combine(Path.GetTempPath(), "torsanix-test-decals.xml");
+        string path = Path.Combine(Path.GetTempPath(), $"torsanix-decals-{Environment.ProcessId}.xml");
         File.WriteAllText(path, $"<decals>{decals}</decals>");
         DecalRegistry.Entries.Clear();
         DecalRegistry.LoadFile(path);

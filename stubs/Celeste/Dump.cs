@@ -36,10 +36,11 @@ namespace Celeste {
             Level = null; Module = null; Engine.Scene = null;
         }
 
-        // Starts a play of a map: a fresh module session, the first room with the player at its
-        // first spawn (respawning there, unless another intro is given). The entities are in the
-        // scene when this returns.
+        // Starts a play of a map, ending the one before: a fresh module session, the first room
+        // with the player at its first spawn (respawning there, unless another intro is given).
+        // The entities are in the scene when this returns.
         public static Level Load(string mapPath, Player.IntroTypes intro = Player.IntroTypes.Respawn) {
+            Level?.End();
             Dump.Snapshot();
             if (Module != null) Module._Session = (EverestModuleSession)New(Module.SessionType);
             Frame = 0;
@@ -127,7 +128,7 @@ namespace Celeste {
                 if (e is Player) continue;
                 string line = $"entity {e.GetType().FullName} {V(e.Position)}";
                 if (e is Decal d)
-                    line += $" {d.Name} rotation={F(d.Rotation)} scale={V(d.scale)} color={Hex(d.Color)} depth={d.Depth} frame={F(d.frame)} visible={d.Visible}";
+                    line += $" {d.Name} rotation={F(d.Rotation)} scale={V(d.scale)} color={Hex(d.Color)} depth={d.Depth} frame={F(d.frame)} visible={d.Visible} animationSpeed={F(d.AnimationSpeed)}";
                 else line += Fields(e, typeof(Entity));
                 w.WriteLine(line);
                 foreach (var c in e.Components) w.WriteLine($"  {c.GetType().FullName}{Fields(c, typeof(Component))}");
@@ -165,6 +166,7 @@ namespace Celeste {
             Vector2 p => V(p),
             Color c => Hex(c),
             Rectangle r => $"{r.X},{r.Y},{r.Width},{r.Height}",
+            MTexture t => $"{t.AtlasPath}@{t.ClipRect.X},{t.ClipRect.Y}",
             _ => null
         };
     }

@@ -226,7 +226,7 @@ namespace Celeste {
         }
     }
 
-    // Moves back and forth between its position and its node, pausing at each end.
+    // Moves back and forth between its position and its node, pausing at each end; blocks climb hops.
     [Tracked(true)]
     public class TrackSpinner : Entity {
         public Vector2 Start, End;
@@ -240,6 +240,7 @@ namespace Celeste {
             MoveTime = data.Attr("speed", "Normal") switch { "Slow" => 1.6f, "Fast" => 0.4f, _ => 0.8f };
             Collider = new Circle(6f);
             Add(new PlayerCollider(OnPlayer));
+            Add(new LedgeBlocker());
         }
 
         public override void Update() {
@@ -258,7 +259,7 @@ namespace Celeste {
         }
     }
 
-    // Circles its node, clockwise or not, one turn every 1.8 s.
+    // Circles its node, clockwise or not, one turn every 1.8 s; blocks climb hops.
     [Tracked(true)]
     public class RotateSpinner : Entity {
         public Vector2 center;
@@ -273,6 +274,7 @@ namespace Celeste {
             rotationPercent = Calc.Angle(center, Position) / MathHelper.TwoPi;
             Collider = new Circle(6f);
             Add(new PlayerCollider(OnPlayer));
+            Add(new LedgeBlocker());
         }
 
         public override void Update() {
@@ -354,5 +356,21 @@ namespace Celeste {
 
     public class ExitBlock : Solid {
         public ExitBlock(EntityData data, Vector2 offset) : base(data.Position + offset, data.Width, data.Height, true) { }
+    }
+
+    // A solid that breaks when the player dashes into it: its static movers are destroyed and it is
+    // removed (what destroys a solid that a debris decal rides).
+    public class DashBlock : Solid {
+        public DashBlock(EntityData data, Vector2 offset) : base(data.Position + offset, data.Width, data.Height, true) { }
+        public override void Update() {
+            base.Update();
+            if (Scene.Tracker.GetEntity<Player>() is Player p && p.StateMachine.State == Player.StDash &&
+                (CollideCheck(p, Position + Vector2.UnitX) || CollideCheck(p, Position - Vector2.UnitX) || CollideCheck(p, Position + Vector2.UnitY) || CollideCheck(p, Position - Vector2.UnitY))) Break();
+        }
+        public void Break() {
+            Console.WriteLine($"[break] {GetType().Name} {Dump.V(Position)}");
+            DestroyStaticMovers();
+            RemoveSelf();
+        }
     }
 }

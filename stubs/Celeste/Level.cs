@@ -43,6 +43,10 @@ namespace Celeste {
         public void LoadLevel(Player.IntroTypes playerIntro, bool isFromLoader = false) {
             var room = Session.LevelData;
             Bounds = room.Bounds;
+            Wind = room.Wind;
+            // The room is built with the shared random seeded from its name, so what is picked at
+            // random as it loads (seeded decals) comes out the same on each load.
+            Calc.PushRandom(room.Name.Aggregate(0, (h, c) => h * 31 + c));
             Vector2 offset = room.Position;
             if (Session.RespawnPoint == null) Session.RespawnPoint = Session.GetSpawnPoint(room.Spawns.Count > 0 ? room.Spawns[0] : Bounds.Center.ToVector2());
             if (room.Solids != null) Add(new SolidTiles(offset, room.Solids));
@@ -54,9 +58,13 @@ namespace Celeste {
             foreach (var d in room.FgDecals.Concat(room.BgDecals))
                 Add(new Decal(d.Texture, offset + d.Position, d.Scale, d.Depth, d.Rotation, d.Color));
             var player = Tracker.GetEntity<Player>();
-            if (player == null) Add(player = new Player(Session.RespawnPoint.Value, PlayerSpriteMode.Madeline));
+            bool spawned = player == null;
+            if (spawned) Add(player = new Player(Session.RespawnPoint.Value, PlayerSpriteMode.Madeline));
             player.IntroType = playerIntro;
             Entities.UpdateLists();
+            // A new player spawns once the room's entities are awake (and those that left on awake are gone).
+            if (spawned) Mod.Everest.Events.Player.RaiseSpawn(player);
+            Calc.PopRandom();
             if (!Transitioning) Camera.Position = ClampCamera(player.CameraTarget);
         }
 
@@ -98,8 +106,9 @@ namespace Celeste {
             Session.RespawnPoint = next.Spawns.Count > 0 ? Session.GetSpawnPoint(player.Position) : player.Position;
             Transitioning = true;
             transitionTimer = TransitionTime;
-            transitionCameraFrom = Camera.Position;
             LoadLevel(Player.IntroTypes.Transition);
+            // The pan starts from where the camera is once the new room's entities are in.
+            transitionCameraFrom = Camera.Position;
         }
 
         // Plays the current death wipe; when it is done the room is loaded again with a new player.
@@ -197,11 +206,13 @@ namespace Celeste {
         public List<DecalData> FgDecals = new(), BgDecals = new();
         public List<Vector2> Spawns = new();
         public bool[,] Solids;
+        public Vector2 Wind;                // the level's wind while in this room (windX, windY)
         public Vector2 Position => Bounds.Location.ToVector2();
 
         public LevelData(BinaryPacker.Element e) {
             Name = e.Attr("name");
             Bounds = new Rectangle(e.AttrInt("x"), e.AttrInt("y"), e.AttrInt("width"), e.AttrInt("height"));
+            Wind = new Vector2(e.AttrFloat("windX"), e.AttrFloat("windY"));
             foreach (var c in e.Child("entities")?.Children ?? new()) Entities.Add(new EntityData(c, this));
             foreach (var c in e.Child("triggers")?.Children ?? new()) Triggers.Add(new EntityData(c, this));
             foreach (var p in Entities.Where(d => d.Name == "player")) Spawns.Add(Position + p.Position);
@@ -300,7 +311,7 @@ namespace Celeste {
             ["jumpThru"] = "Celeste.JumpthruPlatform", ["spring"] = "Celeste.Spring", ["wallSpringLeft"] = "Celeste.Spring",
             ["wallSpringRight"] = "Celeste.Spring", ["booster"] = "Celeste.Booster", ["seekerBarrier"] = "Celeste.SeekerBarrier",
             ["touchSwitch"] = "Celeste.TouchSwitch", ["theoCrystal"] = "Celeste.TheoCrystal", ["finalBoss"] = "Celeste.FinalBoss",
-            ["refill"] = "Celeste.Refill", ["swapBlock"] = "Celeste.SwapBlock", ["exitBlock"] = "Celeste.ExitBlock",
+            ["refill"] = "Celeste.Refill", ["swapBlock"] = "Celeste.SwapBlock", ["exitBlock"] = "Celeste.ExitBlock", ["dashBlock"] = "Celeste.DashBlock",
             ["trackSpinner"] = "Celeste.TrackSpinner", ["rotateSpinner"] = "Celeste.RotateSpinner",
         };
         private static int scannedAssemblies;

@@ -161,7 +161,6 @@ namespace Celeste {
                 StateMachine.State = StIntroRespawn;
             } else StateMachine.State = StNormal;
             if (level != null) Dashes = MaxDashes = level.Session.Inventory.Dashes;
-            Everest.Events.Player.RaiseSpawn(this);
         }
 
         // ---- properties ----

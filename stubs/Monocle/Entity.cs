@@ -78,7 +78,8 @@ namespace Monocle {
         private bool At<TR>(Vector2 at, Func<TR> f, out TR result) { var old = Position; Position = at; try { result = f(); } finally { Position = old; } return true; }
         private TR At<TR>(Vector2 at, Func<TR> f) { At(at, f, out TR r); return r; }
 
-        public bool CollideCheck(Entity other) => other != this && Collider != null && other.Collider != null && Collidable && other.Collidable && Collider.Collide(other);
+        // Only the other entity's Collidable counts: a non-collidable entity can still test what overlaps it.
+        public bool CollideCheck(Entity other) => other != this && Collider != null && other.Collider != null && other.Collidable && Collider.Collide(other);
         public bool CollideCheck(Entity other, Vector2 at) => At(at, () => CollideCheck(other));
         public bool CollideCheck<T>() where T : Entity => Scene != null && Candidates<T>().Any(CollideCheck);
         public bool CollideCheck<T>(Vector2 at) where T : Entity => At(at, () => CollideCheck<T>());

@@ -74,7 +74,7 @@ class Fade : Component
 				{
 					if(Instant)
 					{
-						FadeSine.Value = (SceneAs<Level>().Session.GetFlag(FadeFlag)) ? -1.5707964f : 1.5707964f;
+						FadeSine.Counter = (SceneAs<Level>().Session.GetFlag(FadeFlag)) ? -1.5707964f : 1.5707964f;
 					}
 					else
 					{
@@ -87,7 +87,7 @@ class Fade : Component
 							FadeSine.Update();
 
 							if(FadeSine.Value > OrigValue)
-								FadeSine.Value = -1.5707964f;
+								FadeSine.Counter = -1.5707964f;
 						}
 						else if(FadeSine.Value < 1.5707964f)
 						{
@@ -100,7 +100,7 @@ class Fade : Component
 							FadeSine.Frequency *= -1;
 
 							if(FadeSine.Value < OrigValue)
-								FadeSine.Value = 1.5707964f;
+								FadeSine.Counter = 1.5707964f;
 						}
 					}
 				}
