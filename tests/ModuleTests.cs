@@ -10,27 +10,27 @@ using Monocle;
 using Xunit;
 
 public class ModuleTests {
-    // J1: Load subscribes every hook and registers the 18 handlers; Unload takes the hooks off.
+    // J1: Load subscribes every hook (On.Celeste chains, the player events, SlimeBlock's ILHook)
+    // and registers the 18 handlers; Unload takes every hook off again.
     [Fact]
     public void LoadAndUnloadHooks() {
         _ = Play.Module;
-        var hooks = new Func<int>[] {
-            () => On.Celeste.Player.UpdateHooks.Count, () => On.Celeste.Player.DashBeginHooks.Count,
-            () => On.Celeste.Booster.PlayerReleasedHooks.Count, () => On.Celeste.Decal.MakeBannerHooks.Count,
-            () => On.Celeste.Audio.Play_stringHooks.Count, () => On.Celeste.TrailManager.Add_Entity_Color_floatHooks.Count,
-            () => On.Celeste.LedgeBlocker.HopBlockCheckHooks.Count, () => On.Celeste.TrackSpinner.OnPlayerHooks.Count,
-            () => Everest.Events.Player.DieCount, () => Everest.Events.Player.SpawnCount };
-        var loaded = hooks.Select(h => h()).ToArray();
-        Assert.All(loaded, n => Assert.True(n > 0));
+        var lists = typeof(Celeste.Player).Assembly.GetTypes().Where(t => t.Namespace == "On.Celeste")
+            .SelectMany(t => t.GetFields(BindingFlags.Public | BindingFlags.Static)).Select(f => f.GetValue(null)).ToList();
+        var ilHook = typeof(Celeste.Mod.TorsaNix.Entities.SlimeBlock).GetField("playerUpdateHook", BindingFlags.NonPublic | BindingFlags.Static);
+        int[] Counts() => lists.Select(l => (int)l.GetType().GetProperty("Count").GetValue(l))
+            .Append(Everest.Events.Player.DieCount).Append(Everest.Events.Player.SpawnCount).Append(ilHook.GetValue(null) == null ? 0 : 1).ToArray();
+        var loaded = Counts();
+        Assert.Equal(48, loaded.Sum());
         Assert.Equal(18, DecalRegistry.PropertyHandlers.Keys.Count(k => k.StartsWith("torsanix.")));
         Assert.NotNull(TorsaNixModule.GrabButton);
         Play.Module.Unload();
         try {
-            Assert.All(hooks, h => Assert.Equal(0, h()));
+            Assert.All(Counts(), n => Assert.Equal(0, n));
         } finally {
             Play.Module.Load();
         }
-        Assert.Equal(loaded, hooks.Select(h => h()).ToArray());
+        Assert.Equal(loaded, Counts());
     }
 
     // J1: the ease tables name every easer, and the swap table mirrors In and Out.

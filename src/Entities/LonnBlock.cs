@@ -50,7 +50,7 @@ namespace Celeste.Mod.TorsaNix.Entities
         /// </summary>
         public Vector2 restoreOffset;
 
-        private MTexture[,] nineSlice = new MTexture[3, 3];
+        private MTexture[,] nineSlice;
 
         public LonnBlock(EntityData data, Vector2 offset) : base(data.Position + offset, data.Width, data.Height, false)
         {
@@ -63,11 +63,7 @@ namespace Celeste.Mod.TorsaNix.Entities
             global = data.Bool("global", false);
             if (global && TorsaNixModule.Session.LonnBlockPositions.TryGetValue(id, out Vector2 stored))
                 restoreOffset = stored - Position;
-
-            MTexture tiles = GFX.Game["objects/lonnBlock/block"];
-            for (int i = 0; i < 3; i++)
-                for (int j = 0; j < 3; j++)
-                    nineSlice[i, j] = tiles.GetSubtexture(i * 8, j * 8, 8, 8);
+            nineSlice = NineSlice();
         }
 
         public override void Awake(Scene scene)
@@ -93,6 +89,19 @@ namespace Celeste.Mod.TorsaNix.Entities
         {
             DrawNineSlice(nineSlice, Position, Width, Height);
             base.Render();
+        }
+
+        /// <summary>
+        /// The block sheet cut into its 3x3 pieces of 8x8, which blocks and extensions draw.
+        /// </summary>
+        public static MTexture[,] NineSlice()
+        {
+            MTexture tiles = GFX.Game["objects/lonnBlock/block"];
+            MTexture[,] slices = new MTexture[3, 3];
+            for (int i = 0; i < 3; i++)
+                for (int j = 0; j < 3; j++)
+                    slices[i, j] = tiles.GetSubtexture(i * 8, j * 8, 8, 8);
+            return slices;
         }
 
         /// <summary>

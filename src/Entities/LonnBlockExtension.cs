@@ -16,17 +16,13 @@ namespace Celeste.Mod.TorsaNix.Entities
 
         private EntityID baseId;
 
-        private MTexture[,] nineSlice = new MTexture[3, 3];
+        private MTexture[,] nineSlice;
 
         public LonnBlockExtension(EntityData data, Vector2 offset) : base(data.Position + offset, data.Width, data.Height, false)
         {
             Depth = -9000;
             baseId = new EntityID(data.Level.Name, data.Int("blockId", -1));
-
-            MTexture tiles = GFX.Game["objects/lonnBlock/block"];
-            for (int i = 0; i < 3; i++)
-                for (int j = 0; j < 3; j++)
-                    nineSlice[i, j] = tiles.GetSubtexture(i * 8, j * 8, 8, 8);
+            nineSlice = LonnBlock.NineSlice();
         }
 
         public override void Awake(Scene scene)
