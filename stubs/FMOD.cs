@@ -1,8 +1,4 @@
 // Stand-in for the audio engine's handle types (written for this project from the mod's callers).
-namespace FMOD {
-    public enum RESULT { OK }
-}
-
 namespace FMOD.Studio {
     // The plain handle Audio.Play returns: the event path that was played.
     public class EventInstance {

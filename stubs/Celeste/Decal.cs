@@ -30,8 +30,7 @@ namespace Celeste {
         public Color Color;
         public Component image;
         public Solid solid;
-        public StaticMover staticMover;
-        public int depth { get => Depth; set => Depth = value; }
+        public int depth => Depth;
 
         public Decal(string texture, Vector2 position, Vector2 scale, int depth)
             : this(texture, position, scale, depth, 0f, Color.White) { }
@@ -130,13 +129,12 @@ namespace Celeste {
         private void BodyMakeStaticMover(int x, int y, int w, int h, bool jumpthrus) {
             Record("MakeStaticMover", $"x={x} y={y} w={w} h={h} jumpthrus={jumpthrus}");
             Rectangle box() => new((int)X + x, (int)Y + y, w, h);
-            Add(staticMover = new StaticMover {
+            Add(new StaticMover {
                 SolidChecker = s => s.CollideRect(box()),
                 JumpThruChecker = j => jumpthrus && j.CollideRect(box()),
                 OnMove = v => Position += v,
                 OnDestroy = () => RemoveSelf(),
-                OnDisable = () => Active = Visible = false,
-                OnEnable = () => Active = Visible = true
+                OnDisable = () => Active = Visible = false
             });
         }
 

@@ -112,8 +112,6 @@ namespace Celeste {
         public static string V(Vector2 v) => $"({F(v.X)},{F(v.Y)})";
         public static string Hex(Color c) => $"{c.R:X2}{c.G:X2}{c.B:X2}{c.A:X2}";
 
-        public static string Text() { var w = new StringWriter(); Write(w); return w.ToString(); }
-
         public static void Write(TextWriter w) {
             var level = Engine.Scene as Level;
             w.WriteLine($"== frame {Host.Frame}");

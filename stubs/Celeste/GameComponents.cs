@@ -47,7 +47,6 @@ namespace Celeste {
         public Vector2 Position;
         public float Alpha, Radius;
         public BloomPoint(float alpha, float radius) : base(false, true) { Alpha = alpha; Radius = radius; }
-        public BloomPoint(Vector2 position, float alpha, float radius) : this(alpha, radius) { Position = position; }
     }
 
     public class VertexLight : Component {

@@ -12,7 +12,6 @@ namespace Monocle {
         public static void SetKeys(string heldKeys) => next = (heldKeys ?? "").ToUpperInvariant();
         public static bool Check(char key) => held.IndexOf(char.ToUpperInvariant(key)) >= 0;
         public static bool Pressed(char key) => Check(key) && last.IndexOf(char.ToUpperInvariant(key)) < 0;
-        public static bool Released(char key) => !Check(key) && last.IndexOf(char.ToUpperInvariant(key)) >= 0;
 
         // Advances one frame: the keys set by SetKeys become the held keys, then every virtual input updates.
         public static void Update() {
@@ -32,27 +31,23 @@ namespace Monocle {
         public Binding(string keys = "") { Keys = keys; }
         public bool Check() { foreach (char k in Keys) if (MInput.Check(k)) return true; return false; }
         public bool Pressed() { foreach (char k in Keys) if (MInput.Pressed(k)) return true; return false; }
-        public bool Released() { foreach (char k in Keys) if (MInput.Released(k)) return true; return false; }
     }
 
     public abstract class VirtualInput {
         internal static readonly List<VirtualInput> All = new();
         protected VirtualInput() { All.Add(this); }
-        public void Deregister() => All.Remove(this);
         public abstract void Update();
     }
 
     public class VirtualButton : VirtualInput {
         public Binding Binding;
-        public int GamepadIndex;
-        public float BufferTime, AxisThreshold;
+        public float BufferTime;
         private float bufferCounter;
         private bool pressedNow, consumed;
 
         public VirtualButton(Binding binding, int gamepadIndex, float bufferTime, float axisThreshold) {
-            Binding = binding; GamepadIndex = gamepadIndex; BufferTime = bufferTime; AxisThreshold = axisThreshold;
+            Binding = binding; BufferTime = bufferTime;
         }
-        public VirtualButton(Binding binding, float bufferTime = 0f) : this(binding, 0, bufferTime, 0.5f) { }
 
         public override void Update() {
             consumed = false;
@@ -62,33 +57,25 @@ namespace Monocle {
         }
         public bool Check => Binding.Check();
         public bool Pressed => !consumed && (pressedNow || bufferCounter > 0f);
-        public bool Released => Binding.Released();
         public void ConsumePress() { bufferCounter = 0f; consumed = true; }
-        public void ConsumeBuffer() => bufferCounter = 0f;
-        public static implicit operator bool(VirtualButton button) => button.Check;
     }
 
     public class VirtualIntegerAxis : VirtualInput {
         public Binding Negative, Positive;
-        public int Value, PreviousValue;
+        public int Value;
         public VirtualIntegerAxis(Binding negative, Binding positive) { Negative = negative; Positive = positive; }
         public override void Update() {
-            PreviousValue = Value;
             Value = (Positive.Check() ? 1 : 0) - (Negative.Check() ? 1 : 0);
         }
-        public static implicit operator int(VirtualIntegerAxis axis) => axis.Value;
     }
 
     public class VirtualJoystick : VirtualInput {
         public Binding Up, Down, Left, Right;
-        public Vector2 value, PreviousValue;
+        public Vector2 value;
         public VirtualJoystick(Binding up, Binding down, Binding left, Binding right) { Up = up; Down = down; Left = left; Right = right; }
-        public Vector2 Value => value;
         public override void Update() {
-            PreviousValue = value;
             value = new Vector2((Right.Check() ? 1 : 0) - (Left.Check() ? 1 : 0), (Down.Check() ? 1 : 0) - (Up.Check() ? 1 : 0)).SafeNormalize();
         }
-        public static implicit operator Vector2(VirtualJoystick joystick) => joystick.value;
     }
 }
 

@@ -14,7 +14,7 @@ using Monocle;
 namespace Celeste {
     public static class Tags {
         public static readonly BitTag Global = new("global"), Persistent = new("persistent"), TransitionUpdate = new("transitionUpdate"),
-            PauseUpdate = new("pauseUpdate"), FrozenUpdate = new("frozenUpdate"), HUD = new("hud");
+            PauseUpdate = new("pauseUpdate"), FrozenUpdate = new("frozenUpdate");
     }
 
     public class Level : Scene {
@@ -27,7 +27,6 @@ namespace Celeste {
         public FormationBackdrop FormationBackdrop = new();
         public BackdropRenderer Foreground = new(), Background = new();
         public ScreenWipe Wipe;
-        public Vector2 LevelOffset => Bounds.Location.ToVector2();
         public const float TransitionTime = 0.25f;
         private float transitionTimer;
         private Vector2 transitionCameraFrom;
@@ -129,21 +128,18 @@ namespace Celeste {
 
     public struct PlayerInventory {
         public int Dashes;
-        public bool DreamDash, NoRefills;
-        public PlayerInventory(int dashes, bool dreamDash = true, bool noRefills = false) { Dashes = dashes; DreamDash = dreamDash; NoRefills = noRefills; }
+        public PlayerInventory(int dashes) { Dashes = dashes; }
         public static readonly PlayerInventory Default = new(1);
     }
 
     public class Session {
-        public AreaKey Area;
         public MapData MapData;
         public string Level;
         public Vector2? RespawnPoint;
         public HashSet<string> Flags = new();
-        public int Dashes = 1;
         public PlayerInventory Inventory = PlayerInventory.Default;
 
-        public Session(MapData map) { MapData = map; Area = map.Area; Level = map.Levels[0].Name; }
+        public Session(MapData map) { MapData = map; Level = map.Levels[0].Name; }
         public LevelData LevelData => MapData.Get(Level);
         public bool GetFlag(string flag) => Flags.Contains(flag);
         public void SetFlag(string flag, bool setTo = true) { if (setTo) Flags.Add(flag); else Flags.Remove(flag); }
@@ -154,13 +150,7 @@ namespace Celeste {
         }
     }
 
-    public struct AreaKey {
-        public int ID;
-        public AreaKey(int id) { ID = id; }
-    }
-
     public class AreaData {
-        public string Name;
         public Action<Scene, bool, Action> Wipe;
         public string Jumpthru = "wood";
         public static AreaData Get(Scene scene) => (scene as Level)?.Session.MapData.Data;
@@ -169,16 +159,12 @@ namespace Celeste {
     // A map read from XML: Map > levels > level, Map > Style > Foregrounds | Backgrounds, and an
     // optional Map > meta (wipe, jumpthru).
     public class MapData {
-        public string Filepath;
-        public AreaKey Area;
         public AreaData Data = new();
         public List<LevelData> Levels = new();
         public BinaryPacker.Element Foreground, Background;
 
         public MapData(string path) {
-            Filepath = path;
             var root = BinaryPacker.FromXml(path);
-            Data.Name = root.Attr("name", System.IO.Path.GetFileNameWithoutExtension(path));
             foreach (var level in root.Child("levels")?.Children ?? new()) Levels.Add(new LevelData(level));
             var style = root.Child("Style");
             Foreground = style?.Child("Foregrounds");
@@ -245,7 +231,6 @@ namespace Celeste {
         public Vector2[] Nodes;
         public Dictionary<string, object> Values = new();
 
-        public EntityData() { }
         public EntityData(BinaryPacker.Element e, LevelData level) {
             Name = e.Name; Level = level;
             ID = e.AttrInt("id"); Position = new Vector2(e.AttrFloat("x"), e.AttrFloat("y"));
@@ -254,7 +239,6 @@ namespace Celeste {
             foreach (var kv in e.Attributes) Values[kv.Key] = kv.Value;
         }
 
-        public bool Has(string key) => Values.ContainsKey(key);
         public string Attr(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v != null ? v.ToString() : defaultValue;
         public string String(string key, string defaultValue = "") => Attr(key, defaultValue);
         public bool Bool(string key, bool defaultValue = false) => Values.TryGetValue(key, out var v) && bool.TryParse(v.ToString(), out bool b) ? b : defaultValue;
@@ -262,9 +246,6 @@ namespace Celeste {
             Values.TryGetValue(key, out var v) && float.TryParse(v.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : defaultValue;
         public int Int(string key, int defaultValue = 0) => Values.ContainsKey(key) ? (int)Float(key, defaultValue) : defaultValue;
         public Color HexColor(string key, Color defaultValue = default) => Values.TryGetValue(key, out var v) && v.ToString() != "" ? Calc.HexToColorWithAlpha(v.ToString()) : defaultValue;
-        public T Enum<T>(string key, T defaultValue = default) where T : struct => Values.TryGetValue(key, out var v) && System.Enum.TryParse(v.ToString(), true, out T t) ? t : defaultValue;
-        public Vector2[] NodesOffset(Vector2 offset) => Nodes.Select(n => n + offset).ToArray();
-        public Vector2[] NodesWithPosition(Vector2 offset) => new[] { Position + offset }.Concat(NodesOffset(offset)).ToArray();
     }
 
     public struct EntityID {
@@ -283,7 +264,6 @@ namespace Celeste {
             public bool HasAttr(string name) => Attributes.ContainsKey(name);
             public Element Child(string name) => Children.FirstOrDefault(c => c.Name == name);
             public string Attr(string name, string defaultValue = "") => Attributes.TryGetValue(name, out var v) && v != null ? v.ToString() : defaultValue;
-            public bool AttrBool(string name, bool defaultValue = false) => bool.TryParse(Attr(name), out bool b) ? b : defaultValue;
             public float AttrFloat(string name, float defaultValue = 0f) =>
                 float.TryParse(Attr(name), NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : defaultValue;
             public int AttrInt(string name, int defaultValue = 0) => HasAttr(name) ? (int)AttrFloat(name, defaultValue) : defaultValue;

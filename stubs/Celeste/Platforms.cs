@@ -82,7 +82,6 @@ namespace Celeste {
         public void MoveStaticMovers(Vector2 amount) { foreach (var m in staticMovers) m.Move(amount); }
         public void DestroyStaticMovers() { foreach (var m in staticMovers) m.Destroy(); staticMovers.Clear(); }
         public void DisableStaticMovers() { foreach (var m in staticMovers) m.Disable(); }
-        public void EnableStaticMovers() { foreach (var m in staticMovers) m.Enable(); }
 
         public Player GetPlayerOnTop() => CollideFirstOutside<Player>(Position - Vector2.UnitY);
         public bool HasPlayerOnTop() => GetPlayerOnTop() != null;
@@ -96,9 +95,6 @@ namespace Celeste {
             return null;
         }
 
-        public Player GetPlayerRider() => Actors().OfType<Player>().FirstOrDefault(Carries);
-        public bool HasPlayerRider() => GetPlayerRider() != null;
-
         private bool Carries(Actor actor) => this is Solid s ? actor.IsRiding(s) : actor.IsRiding((JumpThru)this);
         private List<Actor> Actors() => Scene == null ? new List<Actor>() : Scene.Tracker.GetEntitiesTrackIfNeeded<Actor>().Cast<Actor>().ToList();
     }
@@ -111,10 +107,9 @@ namespace Celeste {
     }
 
     public class SolidTiles : Solid {
-        public Grid Grid;
         public SolidTiles(Vector2 position, bool[,] data) : base(position, 0, 0, true) {
             Depth = -10000;
-            Collider = Grid = new Grid(data.GetLength(0), data.GetLength(1), 8, 8) { Data = data };
+            Collider = new Grid(data.GetLength(0), data.GetLength(1), 8, 8) { Data = data };
         }
     }
 
@@ -152,7 +147,7 @@ namespace Celeste {
         public Func<Solid, bool> SolidChecker;
         public Func<JumpThru, bool> JumpThruChecker;
         public Action<Vector2> OnMove;
-        public Action OnDestroy, OnDisable, OnEnable;
+        public Action OnDestroy, OnDisable;
         public Platform Platform;
 
         public StaticMover() : base(false, false) { }
@@ -163,7 +158,6 @@ namespace Celeste {
         public void Move(Vector2 amount) { if (OnMove != null) OnMove(amount); else Entity.Position += amount; }
         public void Destroy() { if (OnDestroy != null) OnDestroy(); else Entity.RemoveSelf(); }
         public void Disable() { if (OnDisable != null) OnDisable(); else Entity.Active = Entity.Visible = Entity.Collidable = false; }
-        public void Enable() { if (OnEnable != null) OnEnable(); else Entity.Active = Entity.Visible = Entity.Collidable = true; }
     }
 
     // The player calls OnEnter / OnStay / OnLeave as its collider enters, stays in and leaves the trigger.

@@ -83,7 +83,6 @@ namespace Celeste {
 
     // Not added to the scene: the stand-in's death is the level's wipe and respawn.
     public class PlayerDeadBody : Entity {
-        public Vector2 Direction;
-        public PlayerDeadBody(Player player, Vector2 direction) : base(player.Position) { Direction = direction; }
+        public PlayerDeadBody(Player player, Vector2 direction) : base(player.Position) { }
     }
 }

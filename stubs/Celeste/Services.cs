@@ -48,19 +48,16 @@ namespace Celeste {
         private static Atlas game;
         public static Atlas Game {
             get => game ??= new Atlas(Mod.Everest.Content.Root == null ? null : Path.Combine(Mod.Everest.Content.Root, "Graphics", "Atlases", "Gameplay"));
-            set => game = value;
         }
         public static void DrawVertices<T>(Matrix matrix, T[] vertices, int vertexCount) where T : struct { }
     }
 
     // A wipe says its type when it starts; the level waits Duration, then calls onComplete.
     public abstract class ScreenWipe {
-        public Scene Scene;
-        public bool WipeIn;
         public float Percent, Duration = 0.5f;
         public Action OnComplete;
         public ScreenWipe(Scene scene, bool wipeIn, Action onComplete = null) {
-            Scene = scene; WipeIn = wipeIn; OnComplete = onComplete;
+            OnComplete = onComplete;
             Console.WriteLine($"[wipe] {GetType().FullName}");
             if (scene is Level level) level.Wipe = this;
         }
@@ -69,7 +66,6 @@ namespace Celeste {
             Percent = Calc.Approach(Percent, 1f, Engine.DeltaTime / Duration);
             if (Percent >= 1f) OnComplete?.Invoke();
         }
-        public virtual void Render(Scene scene) { }
     }
 
     public class AngledWipe : ScreenWipe {
@@ -89,14 +85,12 @@ namespace Celeste {
             (string.IsNullOrEmpty(OnlyIfFlag) || level.Session.GetFlag(OnlyIfFlag)) &&
             (string.IsNullOrEmpty(OnlyIfNotFlag) || !level.Session.GetFlag(OnlyIfNotFlag));
         public virtual void Update(Scene scene) { }
-        public virtual void BeforeRender(Scene scene) { }
         public virtual void Render(Scene scene) { }
     }
 
     public class BackdropRenderer {
         public List<Backdrop> Backdrops = new();
         public void Update(Scene scene) { foreach (var b in Backdrops.ToArray()) b.Update(scene); }
-        public void Render(Scene scene) { foreach (var b in Backdrops) if (b.Visible) b.Render(scene); }
     }
 
     // The dimmed overlay the level shows while something takes over the screen.
@@ -161,20 +155,13 @@ namespace Monocle {
 
     // Particles are not drawn; the system counts what it emitted and keeps the last type and colour.
     public class ParticleSystem {
-        public int Depth, Emitted;
+        public int Emitted;
         public ParticleType LastType;
         public Color LastColor;
-        public ParticleSystem(int depth = 0) { Depth = depth; }
 
-        public void Emit(ParticleType type, Vector2 position) => Emit(type, 1, position, Vector2.Zero, type.Color, 0f);
-        public void Emit(ParticleType type, Vector2 position, float direction) => Emit(type, 1, position, Vector2.Zero, type.Color, direction);
-        public void Emit(ParticleType type, Vector2 position, Color color) => Emit(type, 1, position, Vector2.Zero, color, 0f);
-        public void Emit(ParticleType type, Vector2 position, Color color, float direction) => Emit(type, 1, position, Vector2.Zero, color, direction);
         public void Emit(ParticleType type, int amount, Vector2 position, Vector2 positionRange) => Emit(type, amount, position, positionRange, type.Color, 0f);
-        public void Emit(ParticleType type, int amount, Vector2 position, Vector2 positionRange, float direction) => Emit(type, amount, position, positionRange, type.Color, direction);
         public void Emit(ParticleType type, int amount, Vector2 position, Vector2 positionRange, Color color, float direction) {
             Emitted += amount; LastType = type; LastColor = color;
         }
-        public void Clear() { Emitted = 0; LastType = null; }
     }
 }

@@ -41,15 +41,13 @@ namespace Celeste.Mod {
                 if (!Directory.Exists(dir)) return false;
                 string file = File.Exists(full) ? full : Directory.GetFiles(dir, Path.GetFileName(full) + ".*").FirstOrDefault();
                 if (file == null) return false;
-                asset = new ModAsset { PathVirtual = path, FilePath = file };
+                asset = new ModAsset();
                 return true;
             }
         }
     }
 
-    public class ModAsset {
-        public string PathVirtual, FilePath;
-    }
+    public class ModAsset { }
 
     public class EverestModule {
         public EverestModuleSettings _Settings;

@@ -15,9 +15,7 @@ namespace MonoMod.Cil {
     public class ILContext {
         public delegate void Manipulator(ILContext il);
 
-        public MethodBase Original { get; }
         public MethodDefinition Method { get; }
-        public ModuleDefinition Module => Method.Module;
         public Mono.Cecil.Cil.MethodBody Body => Method.Body;
         public Collection<Instruction> Instrs => Body.Instructions;
         internal readonly Instruction[] OriginalInstrs;
@@ -25,7 +23,6 @@ namespace MonoMod.Cil {
         internal readonly Dictionary<Instruction, Instruction> LabelTakers = new(); // original -> emitted that takes its labels
 
         public ILContext(MethodBase method) {
-            Original = method;
             string path = method.Module.Assembly.Location;
             if (string.IsNullOrEmpty(path)) throw new NotSupportedException($"ILContext: {method} has no assembly file");
             var module = ModuleDefinition.ReadModule(new MemoryStream(File.ReadAllBytes(path)));
@@ -46,7 +43,6 @@ namespace MonoMod.Cil {
         public int Index { get => index; set { index = value; atMatch = takeLabels = false; } }
         public Collection<Instruction> Instrs => Context.Instrs;
         public Instruction Next => index < Instrs.Count ? Instrs[index] : null;
-        public Instruction Prev => index > 0 ? Instrs[index - 1] : null;
 
         public bool TryGotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates) {
             for (int i = index + (atMatch ? 1 : 0); i + predicates.Length <= Instrs.Count; i++) {
@@ -60,11 +56,9 @@ namespace MonoMod.Cil {
             }
             return false;
         }
-        public bool TryGotoNext(params Func<Instruction, bool>[] predicates) => TryGotoNext(MoveType.Before, predicates);
         public ILCursor GotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates) =>
             TryGotoNext(moveType, predicates) ? this
             : throw new KeyNotFoundException($"ILCursor: no match for {predicates.Length} predicate(s) after index {index} in {Context.Method.FullName}");
-        public ILCursor GotoNext(params Func<Instruction, bool>[] predicates) => GotoNext(MoveType.Before, predicates);
 
         // Operand may be a primitive, string, System.Reflection member/Type, or a Cecil Instruction (branch target).
         public ILCursor Emit(OpCode opcode, object operand = null) {
@@ -99,11 +93,5 @@ namespace MonoMod.Cil {
         };
         public static bool MatchCallvirt<T>(this Instruction instr, string name) =>
             (instr.OpCode.Code == Code.Callvirt || instr.OpCode.Code == Code.Call) && IsMethod<T>(instr.Operand, name);
-        public static bool MatchCall<T>(this Instruction instr, string name) => instr.MatchCallvirt<T>(name);
-        public static bool MatchLdarg(this Instruction instr, int n) => instr.OpCode.Code switch {
-            Code.Ldarg_0 => n == 0, Code.Ldarg_1 => n == 1, Code.Ldarg_2 => n == 2, Code.Ldarg_3 => n == 3,
-            Code.Ldarg or Code.Ldarg_S => instr.Operand is ParameterDefinition p && p.Sequence == n,
-            _ => false,
-        };
     }
 }

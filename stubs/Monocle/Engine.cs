@@ -10,12 +10,10 @@ using Microsoft.Xna.Framework;
 namespace Monocle {
     public static class Engine {
         public static Scene Scene { get; set; }
-        public static float DeltaTime { get; set; } = 1f / 60f;
+        public static float DeltaTime { get; } = 1f / 60f;
         public static float RawDeltaTime => 1f / 60f;
-        public static float TimeRate = 1f;
         public static ulong FrameCounter;
         public static Pooler Pooler { get; } = new Pooler();
-        public static int Width = 320, Height = 180;
 
         // Runs one frame of the current scene: update, then render (whose draws do nothing).
         public static void Step() {
@@ -57,18 +55,16 @@ namespace Monocle {
 
     public class BitTag {
         private static int count;
-        public int ID; public int Value; public string Name;
-        public BitTag(string name) { ID = count++; Value = 1 << ID; Name = name; }
+        public int ID; public int Value;
+        public BitTag(string name) { ID = count++; Value = 1 << ID; }
         public static implicit operator int(BitTag tag) => tag.Value;
     }
 
     public class Scene : IEnumerable<Entity> {
         public bool Paused;
         public float TimeActive, RawTimeActive;
-        public bool Focused;
         public EntityList Entities { get; }
         public Tracker Tracker { get; }
-        public Dictionary<int, double> ActualDepthLookup = new();
         public event Action OnEndOfFrame;
 
         public Scene() { Entities = new EntityList(this); Tracker = new Tracker(this); }
@@ -88,24 +84,10 @@ namespace Monocle {
 
         public bool OnInterval(float interval) =>
             (int)((TimeActive - Engine.DeltaTime) / interval) < (int)(TimeActive / interval);
-        public bool OnInterval(float interval, float offset) =>
-            Math.Floor((TimeActive - offset - Engine.DeltaTime) / interval) < Math.Floor((TimeActive - offset) / interval);
 
         public void Add(Entity entity) => Entities.Add(entity);
         public void Remove(Entity entity) => Entities.Remove(entity);
         public void Add(IEnumerable<Entity> entities) { foreach (var e in entities) Entities.Add(e); }
-        public void Remove(IEnumerable<Entity> entities) { foreach (var e in entities) Entities.Remove(e); }
-
-        public T CreateAndAdd<T>() where T : Entity, new() { var e = Engine.Pooler.Create<T>(); Add(e); return e; }
-        public List<Entity> this[BitTag tag] => Entities.Where(e => e.TagCheck(tag)).ToList();
-
-        public Entity CollideFirst(Vector2 point, BitTag tag) => this[tag].FirstOrDefault(e => e.Collidable && e.CollidePoint(point));
-        public bool CollideCheck<T>(Vector2 point) where T : Entity => Tracker.GetEntities<T>().Any(e => e.Collidable && e.CollidePoint(point));
-        public bool CollideCheck<T>(Rectangle rect) where T : Entity => Tracker.GetEntities<T>().Any(e => e.Collidable && e.CollideRect(rect));
-        public T CollideFirst<T>(Vector2 point) where T : Entity => (T)Tracker.GetEntities<T>().FirstOrDefault(e => e.Collidable && e.CollidePoint(point));
-        public T CollideFirst<T>(Rectangle rect) where T : Entity => (T)Tracker.GetEntities<T>().FirstOrDefault(e => e.Collidable && e.CollideRect(rect));
-
-        internal void SetActualDepth(Entity entity) { }
 
         public IEnumerator<Entity> GetEnumerator() => Entities.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -121,12 +103,8 @@ namespace Monocle {
 
         internal EntityList(Scene scene) { Scene = scene; }
 
-        public int Count => entities.Count;
-        public Entity this[int index] => entities[index];
         public void Add(Entity entity) { if (!adding.Contains(entity) && !current.Contains(entity)) { adding.Add(entity); toAdd.Add(entity); } }
         public void Remove(Entity entity) { if (!removing.Contains(entity) && current.Contains(entity)) { removing.Add(entity); toRemove.Add(entity); } }
-        public void Add(IEnumerable<Entity> list) { foreach (var e in list) Add(e); }
-        public void Remove(IEnumerable<Entity> list) { foreach (var e in list) Remove(e); }
         internal void MarkUnsorted() => unsorted = true;
 
         public void UpdateLists() {
@@ -167,10 +145,7 @@ namespace Monocle {
         public void Update() { foreach (var e in entities.ToList()) if (e.Active && e.Scene == Scene) e.Update(); }
         public void Render() { foreach (var e in entities.ToList()) if (e.Visible) e.Render(); }
 
-        public T FindFirst<T>() where T : Entity => entities.OfType<T>().FirstOrDefault();
         public List<T> FindAll<T>() where T : Entity => entities.OfType<T>().ToList();
-        public bool HasEntity(Entity e) => current.Contains(e) || adding.Contains(e);
-        public Entity[] ToArray() => entities.ToArray();
         public IEnumerator<Entity> GetEnumerator() => entities.ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -205,11 +180,6 @@ namespace Monocle {
 
         public T GetEntity<T>() where T : Entity => (T)Get(Entities, typeof(T)).FirstOrDefault();
         public List<Entity> GetEntities<T>() where T : Entity => Get(Entities, typeof(T));
-        public List<Entity> GetEntitiesCopy<T>() where T : Entity => Get(Entities, typeof(T)).ToList();
-        public T GetNearestEntity<T>(Vector2 nearestTo) where T : Entity =>
-            (T)Get(Entities, typeof(T)).OrderBy(e => Vector2.DistanceSquared(e.Position, nearestTo)).FirstOrDefault();
-        public bool CountEntities<T>() where T : Entity => Get(Entities, typeof(T)).Count > 0;
-        public T GetComponent<T>() where T : Component => (T)Get(Components, typeof(T)).FirstOrDefault();
         public List<Component> GetComponents<T>() where T : Component => Get(Components, typeof(T));
         public List<Component> GetComponentsCopy<T>() where T : Component => Get(Components, typeof(T)).ToList();
 

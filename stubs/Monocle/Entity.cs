@@ -15,7 +15,6 @@ namespace Monocle {
         private int depth;
         private Collider collider;
         public int Tag;
-        public double actualDepth;
         public Celeste.EntityData SourceData; // set by the level loader for entities made from map data
 
         public Entity(Vector2 position) { Position = position; Components = new ComponentList(this); }
@@ -28,7 +27,6 @@ namespace Monocle {
         public virtual void Removed(Scene scene) { foreach (var c in Components.ToList()) c.EntityRemoved(scene); Scene = null; }
         public virtual void Update() { Components.Update(); }
         public virtual void Render() { Components.Render(); }
-        public virtual void DebugRender(Camera camera) { }
 
         public void RemoveSelf() => Scene?.Remove(this);
         public T SceneAs<T>() where T : Scene => Scene as T;
@@ -46,21 +44,14 @@ namespace Monocle {
         public float Height => collider?.Height ?? 0;
         public float Left { get => collider == null ? Position.X : Position.X + collider.Left; set => Position.X = collider == null ? value : value - collider.Left; }
         public float Right { get => collider == null ? Position.X : Position.X + collider.Right; set => Position.X = collider == null ? value : value - collider.Right; }
-        public float Top { get => collider == null ? Position.Y : Position.Y + collider.Top; set => Position.Y = collider == null ? value : value - collider.Top; }
-        public float Bottom { get => collider == null ? Position.Y : Position.Y + collider.Bottom; set => Position.Y = collider == null ? value : value - collider.Bottom; }
-        public float CenterX { get => collider == null ? Position.X : Position.X + collider.CenterX; set => Position.X = collider == null ? value : value - collider.CenterX; }
-        public float CenterY { get => collider == null ? Position.Y : Position.Y + collider.CenterY; set => Position.Y = collider == null ? value : value - collider.CenterY; }
+        public float Top => collider == null ? Position.Y : Position.Y + collider.Top;
+        public float Bottom => collider == null ? Position.Y : Position.Y + collider.Bottom;
+        public float CenterX => collider == null ? Position.X : Position.X + collider.CenterX;
+        public float CenterY => collider == null ? Position.Y : Position.Y + collider.CenterY;
         public float X { get => Position.X; set => Position.X = value; }
         public float Y { get => Position.Y; set => Position.Y = value; }
-        public Vector2 Center { get => new(CenterX, CenterY); set { CenterX = value.X; CenterY = value.Y; } }
-        public Vector2 TopLeft { get => new(Left, Top); set { Left = value.X; Top = value.Y; } }
-        public Vector2 TopRight { get => new(Right, Top); set { Right = value.X; Top = value.Y; } }
-        public Vector2 BottomLeft { get => new(Left, Bottom); set { Left = value.X; Bottom = value.Y; } }
-        public Vector2 BottomRight { get => new(Right, Bottom); set { Right = value.X; Bottom = value.Y; } }
-        public Vector2 TopCenter { get => new(CenterX, Top); set { CenterX = value.X; Top = value.Y; } }
-        public Vector2 BottomCenter { get => new(CenterX, Bottom); set { CenterX = value.X; Bottom = value.Y; } }
-        public Vector2 CenterLeft { get => new(Left, CenterY); set { Left = value.X; CenterY = value.Y; } }
-        public Vector2 CenterRight { get => new(Right, CenterY); set { Right = value.X; CenterY = value.Y; } }
+        public Vector2 Center => new(CenterX, CenterY);
+        public Vector2 TopCenter => new(CenterX, Top);
 
         public bool TagCheck(int tag) => (Tag & tag) != 0;
         public void AddTag(int tag) => Tag |= tag;
@@ -68,8 +59,6 @@ namespace Monocle {
 
         public void Add(Component component) => Components.Add(component);
         public void Remove(Component component) => Components.Remove(component);
-        public void Add(params Component[] components) { foreach (var c in components) Add(c); }
-        public void Remove(params Component[] components) { foreach (var c in components) Remove(c); }
         public T Get<T>() where T : Component => Components.Get<T>();
         public IEnumerator<Component> GetEnumerator() => Components.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -83,8 +72,6 @@ namespace Monocle {
         public bool CollideCheck(Entity other, Vector2 at) => At(at, () => CollideCheck(other));
         public bool CollideCheck<T>() where T : Entity => Scene != null && Candidates<T>().Any(CollideCheck);
         public bool CollideCheck<T>(Vector2 at) where T : Entity => At(at, () => CollideCheck<T>());
-        public bool CollideCheck<T, TExclude>() where T : Entity where TExclude : Entity => Scene != null && Candidates<T>().Any(e => !(e is TExclude) && CollideCheck(e));
-        public bool CollideCheck<T, TExclude>(Vector2 at) where T : Entity where TExclude : Entity => At(at, () => CollideCheck<T, TExclude>());
         public bool CollideCheck<T, TExclude, TExclude2>(Vector2 at) where T : Entity where TExclude : Entity where TExclude2 : Entity =>
             At(at, () => Scene != null && Candidates<T>().Any(e => !(e is TExclude) && !(e is TExclude2) && CollideCheck(e)));
         public bool CollideCheckOutside<T>(Vector2 at) where T : Entity => Scene != null && Candidates<T>().Any(e => !CollideCheck(e) && CollideCheck(e, at));
@@ -93,16 +80,10 @@ namespace Monocle {
         public T CollideFirst<T>(Vector2 at) where T : Entity => At(at, () => CollideFirst<T>());
         public T CollideFirstOutside<T>(Vector2 at) where T : Entity => Scene == null ? null : (T)Candidates<T>().FirstOrDefault(e => !CollideCheck(e) && CollideCheck(e, at));
         public List<Entity> CollideAll<T>() where T : Entity => Scene == null ? new List<Entity>() : Candidates<T>().Where(CollideCheck).ToList();
-        public List<Entity> CollideAll<T>(Vector2 at) where T : Entity => At(at, () => CollideAll<T>());
-        public bool CollideDo<T>(Action<T> action) where T : Entity { bool hit = false; foreach (T e in CollideAll<T>()) { action(e); hit = true; } return hit; }
-        public bool CollidePoint(Vector2 point) => Collider != null && Collider.Collide(point);
         public bool CollideRect(Rectangle rect) => Collider != null && Collider.Collide(rect);
-        public bool CollideLine(Vector2 from, Vector2 to) => Collider != null && Collider.Collide(from, to);
 
         private IEnumerable<Entity> Candidates<T>() where T : Entity =>
             Tracker.TrackedTypesOf(typeof(T)).Contains(typeof(T)) ? Scene.Tracker.GetEntities<T>().ToList() : Scene.Entities.Where(e => e is T);
-
-        public virtual void DebugRender() { }
     }
 
     public class Component {
@@ -118,28 +99,20 @@ namespace Monocle {
         public virtual void SceneEnd(Scene scene) { }
         public virtual void Update() { }
         public virtual void Render() { }
-        public virtual void DebugRender(Camera camera) { }
         public void RemoveSelf() => Entity?.Remove(this);
         public T SceneAs<T>() where T : Scene => Scene as T;
-        public T EntityAs<T>() where T : Entity => Entity as T;
     }
 
     public class ComponentList : IEnumerable<Component> {
         public Entity Entity { get; }
         private readonly List<Component> components = new();
         internal ComponentList(Entity entity) { Entity = entity; }
-        public int Count => components.Count;
-        public Component this[int index] => components[index];
         public void Add(Component c) { if (c.Entity == null && !components.Contains(c)) { components.Add(c); c.Added(Entity); } }
         public void Remove(Component c) { if (components.Remove(c)) c.Removed(Entity); }
-        public void Add(IEnumerable<Component> list) { foreach (var c in list.ToList()) Add(c); }
-        public void Remove(IEnumerable<Component> list) { foreach (var c in list.ToList()) Remove(c); }
-        public void RemoveAll<T>() where T : Component { foreach (var c in components.OfType<T>().ToList()) Remove(c); }
         public T Get<T>() where T : Component => components.OfType<T>().FirstOrDefault();
         public IEnumerable<T> GetAll<T>() where T : Component => components.OfType<T>().ToList();
         public void Update() { foreach (var c in components.ToList()) if (c.Active && c.Entity == Entity) c.Update(); }
         public void Render() { foreach (var c in components.ToList()) if (c.Visible) c.Render(); }
-        public Component[] ToArray() => components.ToArray();
         public IEnumerator<Component> GetEnumerator() => components.ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

@@ -12,29 +12,13 @@ namespace Monocle {
     public class MTexture {
         public string AtlasPath;
         public Rectangle ClipRect;
-        public Vector2 DrawOffset;
         public int Width, Height;
-        public Vector2 Center => new(Width / 2f, Height / 2f);
         public MTexture(string path, int width, int height) { AtlasPath = path; Width = width; Height = height; ClipRect = new Rectangle(0, 0, width, height); }
         public MTexture GetSubtexture(int x, int y, int width, int height, MTexture applyTo = null) => new(AtlasPath, width, height) { ClipRect = new Rectangle(ClipRect.X + x, ClipRect.Y + y, width, height) };
         public MTexture GetSubtexture(Rectangle rect) => GetSubtexture(rect.X, rect.Y, rect.Width, rect.Height);
         public override string ToString() => AtlasPath;
         public void Draw(Vector2 position) { }
-        public void Draw(Vector2 position, Vector2 origin) { }
-        public void Draw(Vector2 position, Vector2 origin, Color color) { }
-        public void Draw(Vector2 position, Vector2 origin, Color color, float scale) { }
-        public void Draw(Vector2 position, Vector2 origin, Color color, float scale, float rotation) { }
-        public void Draw(Vector2 position, Vector2 origin, Color color, Vector2 scale, float rotation = 0f) { }
-        public void DrawCentered(Vector2 position) { }
-        public void DrawCentered(Vector2 position, Color color) { }
-        public void DrawCentered(Vector2 position, Color color, float scale) { }
         public void DrawCentered(Vector2 position, Color color, Vector2 scale, float rotation = 0f) { }
-        public void DrawCentered(Vector2 position, Color color, float scale, float rotation) { }
-        public void DrawOutline(Vector2 position) { }
-        public void DrawOutlineCentered(Vector2 position) { }
-        public void DrawOutlineCentered(Vector2 position, Color color) { }
-        public void DrawJustified(Vector2 position, Vector2 justify) { }
-        public void DrawJustified(Vector2 position, Vector2 justify, Color color) { }
     }
 
     public class Atlas {
@@ -44,7 +28,6 @@ namespace Monocle {
         private readonly Dictionary<string, MTexture> textures = new(StringComparer.OrdinalIgnoreCase);
         public Atlas(string root) { Root = root; }
 
-        public bool Has(string id) => Get(id) != null;
         public MTexture this[string id] { get => Get(id) ?? Cache(id, new MTexture(id, 8, 8)); set => textures[id] = value; }
         private MTexture Cache(string id, MTexture t) => textures[id] = t;
         private MTexture Get(string id) {
@@ -69,7 +52,6 @@ namespace Monocle {
             if (list.Count == 0 && Get(key) is MTexture single) list.Add(single);
             return list;
         }
-        public MTexture GetAtlasSubtexturesAt(string key, int index) { var l = GetAtlasSubtextures(key); return index < l.Count ? l[index] : null; }
     }
 
     public abstract class GraphicsComponent : Component {
@@ -80,9 +62,7 @@ namespace Monocle {
         protected GraphicsComponent(bool active) : base(active, true) { }
         public Vector2 RenderPosition { get => (Entity?.Position ?? Vector2.Zero) + Position; set => Position = value - (Entity?.Position ?? Vector2.Zero); }
         public float X { get => Position.X; set => Position.X = value; }
-        public float Y { get => Position.Y; set => Position.Y = value; }
         public void DrawOutline(int offset = 1) { }
-        public void DrawOutline(Color color, int offset = 1) { }
     }
 
     public class Image : GraphicsComponent {
@@ -92,10 +72,6 @@ namespace Monocle {
         public virtual float Width => Texture?.Width ?? 0;
         public virtual float Height => Texture?.Height ?? 0;
         public Image CenterOrigin() { Origin = new Vector2(Width / 2f, Height / 2f); return this; }
-        public Image JustifyOrigin(Vector2 at) { Origin = new Vector2(Width * at.X, Height * at.Y); return this; }
-        public Image JustifyOrigin(float x, float y) => JustifyOrigin(new Vector2(x, y));
-        public Image SetOrigin(float x, float y) { Origin = new Vector2(x, y); return this; }
-        public Image SetColor(Color color) { Color = color; return this; }
         public override void Render() { }
     }
 
@@ -106,10 +82,8 @@ namespace Monocle {
         public bool UseRawDeltaTime;
         public Vector2? Justify;
         public Action<string> OnFinish, OnLoop, OnChange, OnLastFrame;
-        public Action<string, string> OnAnimate;
         public Action<int> OnFrameChange;
         public string CurrentAnimationID { get; private set; } = "";
-        public string LastAnimationID { get; private set; } = "";
         public int CurrentAnimationFrame { get; private set; }
         public bool Animating { get; private set; }
         private Animation current;
@@ -118,7 +92,6 @@ namespace Monocle {
         public string Path;
 
         public Sprite(Atlas atlas, string path) : base(null, true) { this.atlas = atlas; Path = path; }
-        public Sprite() : this(null, "") { }
 
         private MTexture[] Frames(string path, int[] frames = null) {
             var all = atlas?.GetAtlasSubtextures(Path + path) ?? new List<MTexture>();
@@ -128,10 +101,7 @@ namespace Monocle {
         public void AddLoop(string id, string path, float delay) => Animations[id] = new Animation { Delay = delay, Frames = Frames(path), Goto = id };
         public void AddLoop(string id, string path, float delay, params int[] frames) => Animations[id] = new Animation { Delay = delay, Frames = Frames(path, frames), Goto = id };
         public void AddLoop(string id, float delay, params MTexture[] frames) => Animations[id] = new Animation { Delay = delay, Frames = frames, Goto = id };
-        public void Add(string id, string path) => Animations[id] = new Animation { Delay = 0, Frames = Frames(path) };
-        public void Add(string id, string path, float delay) => Animations[id] = new Animation { Delay = delay, Frames = Frames(path) };
         public void Add(string id, string path, float delay, params int[] frames) => Animations[id] = new Animation { Delay = delay, Frames = Frames(path, frames) };
-        public void Add(string id, string path, float delay, string into) => Animations[id] = new Animation { Delay = delay, Frames = Frames(path), Goto = into };
         public void Add(string id, string path, float delay, string into, params int[] frames) => Animations[id] = new Animation { Delay = delay, Frames = Frames(path, frames), Goto = into };
         public void Add(string id, float delay, string into, params MTexture[] frames) => Animations[id] = new Animation { Delay = delay, Frames = frames, Goto = into };
 
@@ -140,11 +110,10 @@ namespace Monocle {
             if (CurrentAnimationID == id && !restart) return;
             if (!Animations.TryGetValue(id, out var anim)) throw new Exception("No Animation defined for ID: " + id);
             OnChange?.Invoke(CurrentAnimationID);
-            LastAnimationID = CurrentAnimationID; CurrentAnimationID = id; current = anim; Animating = anim.Delay > 0;
+            CurrentAnimationID = id; current = anim; Animating = anim.Delay > 0;
             SetFrame(randomizeFrame ? Calc.Random.Next(anim.Frames.Length) : 0);
             timer = 0;
         }
-        public void Stop() { Animating = false; current = null; CurrentAnimationID = ""; }
         public void SetAnimationFrame(int frame) { if (current != null) { SetFrame(frame % current.Frames.Length); timer = 0; } }
         private void SetFrame(int frame) { CurrentAnimationFrame = frame; Texture = current.Frames[frame]; OnFrameChange?.Invoke(frame); }
         public override float Width => current?.Frames[0].Width ?? base.Width;
@@ -164,13 +133,8 @@ namespace Monocle {
     }
 
     public static class Draw {
-        public static void Circle(Vector2 position, float radius, Color color, int resolution) { }
         public static void Circle(Vector2 position, float radius, Color color, float thickness, int resolution) { }
-        public static void Rect(float x, float y, float width, float height, Color color) { }
         public static void Rect(Rectangle rect, Color color) { }
         public static void HollowRect(float x, float y, float width, float height, Color color) { }
-        public static void Line(Vector2 start, Vector2 end, Color color) { }
-        public static void Line(Vector2 start, Vector2 end, Color color, float thickness) { }
-        public static void Point(Vector2 at, Color color) { }
     }
 }

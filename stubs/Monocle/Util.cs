@@ -28,7 +28,6 @@ namespace Monocle {
             return diff.Length() < maxMove ? target : val + Vector2.Normalize(diff) * maxMove;
         }
         public static float Clamp(float v, float min, float max) => Math.Min(Math.Max(v, min), max);
-        public static int Clamp(int v, int min, int max) => Math.Min(Math.Max(v, min), max);
         public static float LerpClamp(float a, float b, float t) => MathHelper.Lerp(a, b, MathHelper.Clamp(t, 0, 1));
         public static float ToRad(this float deg) => deg * MathF.PI / 180f;
         public static float ToDeg(this float rad) => rad * 180f / MathF.PI;
@@ -42,14 +41,10 @@ namespace Monocle {
             return d;
         }
         public static float AngleLerp(float from, float to, float t) => from + AngleDiff(from, to) * t;
-        public static float AngleApproach(float val, float target, float maxMove) => val + MathHelper.Clamp(AngleDiff(val, target), -maxMove, maxMove);
         public static Vector2 SafeNormalize(this Vector2 v) => v == Vector2.Zero ? Vector2.Zero : Vector2.Normalize(v);
-        public static Vector2 SafeNormalize(this Vector2 v, float length) => v.SafeNormalize() * length;
         public static Vector2 Rotate(this Vector2 v, float angle) => AngleToVector(v.Angle() + angle, v.Length());
-        public static Vector2 Perpendicular(this Vector2 v) => new(-v.Y, v.X);
         public static Vector2 XComp(this Vector2 v) => new(v.X, 0);
         public static Vector2 YComp(this Vector2 v) => new(0, v.Y);
-        public static Vector2 Floor(this Vector2 v) => new(MathF.Floor(v.X), MathF.Floor(v.Y));
         public static Vector2 Round(this Vector2 v) => new(MathF.Round(v.X), MathF.Round(v.Y));
         public static Vector2 FourWayNormal(this Vector2 v) {
             if (v == Vector2.Zero) return v;
@@ -137,7 +132,6 @@ namespace Monocle {
     }
 
     public class Coroutine : Component {
-        public bool Finished { get; private set; }
         public bool RemoveOnComplete = true;
         public bool UseRawDeltaTime;
         private readonly Stack<IEnumerator> stack = new();
@@ -145,7 +139,7 @@ namespace Monocle {
         private bool ended;
 
         public Coroutine(IEnumerator functionCall, bool removeOnComplete = true) : base(true, false) { stack.Push(functionCall); RemoveOnComplete = removeOnComplete; }
-        public Coroutine(bool removeOnComplete = true) : base(false, false) { RemoveOnComplete = removeOnComplete; Finished = true; }
+        public Coroutine(bool removeOnComplete = true) : base(false, false) { RemoveOnComplete = removeOnComplete; }
 
         public override void Update() {
             ended = false;
@@ -164,13 +158,13 @@ namespace Monocle {
                 if (ended) return;
                 stack.Pop();
                 if (stack.Count == 0) {
-                    Finished = true; Active = false;
+                    Active = false;
                     if (RemoveOnComplete) RemoveSelf();
                 }
             }
         }
-        public void Cancel() { Active = false; Finished = true; waitTimer = 0; stack.Clear(); ended = true; }
-        public void Replace(IEnumerator functionCall) { Active = true; Finished = false; waitTimer = 0; stack.Clear(); stack.Push(functionCall); ended = true; }
+        public void Cancel() { Active = false; waitTimer = 0; stack.Clear(); ended = true; }
+        public void Replace(IEnumerator functionCall) { Active = true; waitTimer = 0; stack.Clear(); stack.Push(functionCall); ended = true; }
     }
 
     public class SineWave : Component {
@@ -190,9 +184,6 @@ namespace Monocle {
         }
         public float ValueOffset(float offset) => MathF.Sin(counter + offset);
         public SineWave Randomize() { Counter = Calc.Random.NextFloat() * MathHelper.TwoPi * 2f; return this; }
-        public void Reset() => Counter = 0f;
-        public void StartUp() => Counter = MathHelper.PiOver2;
-        public void StartDown() => Counter = MathHelper.PiOver2 * 3;
     }
 
     public class Shaker : Component {
@@ -201,7 +192,6 @@ namespace Monocle {
         public bool RemoveOnFinish, On;
         public Action<Vector2> OnShake;
         public Shaker(bool on = true, Action<Vector2> onShake = null) : base(true, false) { On = on; OnShake = onShake; }
-        public Shaker(float time, bool removeOnFinish, Action<Vector2> onShake = null) : this(true, onShake) { Timer = time; RemoveOnFinish = removeOnFinish; }
         public void ShakeFor(float seconds, bool removeOnFinish) { On = true; Timer = seconds; RemoveOnFinish = removeOnFinish; }
         public override void Update() {
             if (On && Timer > 0) { Timer -= Engine.DeltaTime; if (Timer <= 0) { On = false; Value = Vector2.Zero; OnShake?.Invoke(Value); if (RemoveOnFinish) RemoveSelf(); return; } }
@@ -258,22 +248,14 @@ namespace Monocle {
             if (updates[state] != null) State = updates[state]();
             if (currentCoroutine.Active) currentCoroutine.Update();
         }
-        public static implicit operator int(StateMachine s) => s.state;
     }
 
     public class Camera {
         public Viewport Viewport;
-        public Vector2 position, origin, zoom = Vector2.One;
-        public float Angle;
-        public Camera() { Viewport = new Viewport(0, 0, Engine.Width, Engine.Height); }
+        public Vector2 position;
         public Camera(int width, int height) { Viewport = new Viewport(0, 0, width, height); }
         public Vector2 Position { get => position; set => position = value; }
-        public float X { get => position.X; set => position.X = value; }
-        public float Y { get => position.Y; set => position.Y = value; }
-        public float Left => position.X;
-        public float Top => position.Y;
-        public float Right => position.X + Viewport.Width;
-        public float Bottom => position.Y + Viewport.Height;
-        public Matrix Matrix => Matrix.CreateTranslation(-position.X, -position.Y, 0);
+        public float X => position.X;
+        public float Y => position.Y;
     }
 }
