@@ -138,14 +138,18 @@ public class DecalJobsATests {
     // J19: jumps to a new spot within width x height each delay and holds it in between.
     [Fact]
     public void Shake() {
-        Map(Reg("sh", "<torsanix.shake delay=\"0.1\" width=\"3\" height=\"2\"/>"), Dec("sh"));
+        Map(Reg("sh", "<torsanix.shake delay=\"0.1\" width=\"3\" height=\"2\"/>"), Dec("sh"),
+            "<entity name=\"TorsaNix/RegistryDecal\" id=\"7\" x=\"100\" y=\"60\" texture=\"a/rsh\" apply=\"torsanix.shake\" change=\"torsanix.shake;delay;0.5\"/>");
         var seen = new System.Collections.Generic.List<Vector2>();
+        var seenChanged = new System.Collections.Generic.List<Vector2>();
         for (int i = 0; i < 60; i++) {
             Play.Run(1);
             seen.Add(D("sh").Position);
+            seenChanged.Add(D("rsh").Position);
         }
         Assert.All(seen, p => Assert.True(Math.Abs(p.X - 100) <= 3 && Math.Abs(p.Y - 60) <= 2));
         Assert.InRange(seen.Distinct().Count(), 8, 11);
+        Assert.InRange(seenChanged.Distinct().Count(), 2, 3);
     }
 
     // J20: random frame, flips, colour, rotation step, shrink; hidden by chance; animation speed and frame stepping; seeded gives the same each load.
@@ -154,8 +158,9 @@ public class DecalJobsATests {
         Frames("fr", 4);
         Frames("anim", 3);
         string reg = Reg("fr", "<torsanix.randomize frame=\"true\" seeded=\"false\"/>") + Reg("look", "<torsanix.randomize flipX=\"true\" colors=\"ff0000, 0000ff\" rotations=\"4\" shrink=\"0.5\"/>")
-            + Reg("no", "<torsanix.randomize chance=\"0\"/>") + Reg("anim", "<torsanix.randomize animation=\"true\" animationSpeedFrom=\"6\" animationSpeedTo=\"10\"/>");
-        Map(reg, Dec("fr") + Dec("look") + Dec("no") + Dec("anim"));
+            + Reg("no", "<torsanix.randomize chance=\"0\"/>") + Reg("anim", "<torsanix.randomize animation=\"true\" animationSpeedFrom=\"6\" animationSpeedTo=\"10\"/>")
+            + Reg("rot", "<torsanix.randomize rotations=\"7\"/>");
+        Map(reg, Dec("fr") + Dec("look") + Dec("no") + Dec("anim") + Dec("rot"));
         var look = D("look");
         var first = (look.Rotation, look.scale, look.Color);
         Assert.False(D("no").Visible);
@@ -163,9 +168,11 @@ public class DecalJobsATests {
         Assert.InRange(D("fr").frame, 0f, 3.999f);
         Assert.Contains(look.Color, new[] { Color.Red, Color.Blue });
         Assert.Equal(0f, MathF.Round(look.Rotation / (MathF.PI / 2)) * (MathF.PI / 2) - look.Rotation, 0.001);
+        Assert.NotEqual(0f, D("rot").Rotation);
+        Assert.Equal(0f, MathF.Round(D("rot").Rotation / (MathF.Tau / 7)) * (MathF.Tau / 7) - D("rot").Rotation, 0.001);
         Assert.InRange(Math.Abs(look.scale.X), 0.5f, 1f);
         Assert.Equal(Math.Abs(look.scale.X), look.scale.Y);
-        Assert.InRange(D("anim").AnimationSpeed, 6f, 16f);
+        Assert.InRange(D("anim").AnimationSpeed, 6f, 10f);
         Assert.Contains(D("anim").Components, c => c.GetType().Name == "Randomize");
         Map(reg, Dec("look"));
         Assert.Equal(first, (D("look").Rotation, D("look").scale, D("look").Color));
@@ -176,8 +183,9 @@ public class DecalJobsATests {
     public void Fade() {
         Map(Reg("sine", "<torsanix.fade alphaFrom=\"0.2\" alphaTo=\"0.8\"/>") + Reg("once", "<torsanix.fade alphaFrom=\"0.5\"/>")
             + Reg("inst", "<torsanix.fade alphaFrom=\"0.8\" alphaTo=\"0.2\" fadeFlag=\"f\" instant=\"true\"/>") + Reg("ease", "<torsanix.fade alphaFrom=\"0.8\" alphaTo=\"0.2\" fadeFlag=\"f\" speed=\"2\"/>")
-            + Reg("far", "<torsanix.fade disappearDistance=\"16\" appearDistance=\"48\"/>") + Reg("near", "<torsanix.fade appearDistance=\"16\" disappearDistance=\"48\"/>"),
-            Dec("sine") + Dec("once") + Dec("inst") + Dec("ease") + Dec("far", 56, 160) + Dec("near", 56, 160));
+            + Reg("far", "<torsanix.fade disappearDistance=\"16\" appearDistance=\"48\"/>") + Reg("near", "<torsanix.fade appearDistance=\"16\" disappearDistance=\"48\"/>")
+            + Reg("close", "<torsanix.fade appearDistance=\"16\" disappearDistance=\"20\"/>"),
+            Dec("sine") + Dec("once") + Dec("inst") + Dec("ease") + Dec("far", 56, 160) + Dec("near", 56, 160) + Dec("close", 57, 160));
         Assert.Equal(127, D("once").Color.A);
         Assert.DoesNotContain(D("once").Components, c => c.GetType().Name == "Fade");
         var alphas = Enumerable.Range(0, 60).Select(_ => { Play.Run(1); return D("sine").Color.A; }).ToList();
@@ -195,6 +203,10 @@ public class DecalJobsATests {
         Play.Run(25, "R");
         Assert.Equal(0, D("far").Color.A);
         Assert.True(D("near").Color.A > 245);
+        Assert.Equal(255, D("close").Color.A);
+        Play.Run(1, "RX");
+        Play.Run(30, "R");
+        Assert.Equal(255, D("far").Color.A);
     }
 
     // J22: the scale swings by width and height with the sine.

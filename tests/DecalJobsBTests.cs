@@ -23,7 +23,8 @@ public class DecalJobsBTests {
     public void DepthChange() {
         Map(Reg("dep", "<torsanix.depthChange depthFrom=\"5\" depthTo=\"-5\"/>") + Reg("side", "<torsanix.depthChange relativeX=\"true\" depthFrom=\"7\" depthTo=\"-7\"/>")
             + Reg("gate", "<torsanix.depthChange depthFrom=\"5\" depthTo=\"-5\" updateFlag=\"g\"/>"),
-            Dec("dep", 100, 60) + Dec("side", 100, 60) + Dec("gate", 100, 60));
+            Dec("dep", 100, 60) + Dec("side", 100, 60) + Dec("gate", 100, 60),
+            "<entity name=\"TorsaNix/RegistryDecal\" id=\"7\" x=\"100\" y=\"60\" texture=\"b/rside\" apply=\"torsanix.depthChange\" change=\"torsanix.depthChange;relativeX;true\"/>");
         Assert.Equal(5, D("dep").Depth);
         Play.Run(30);
         Assert.Equal(-5, D("dep").Depth);
@@ -36,9 +37,10 @@ public class DecalJobsBTests {
         Play.Run(60, "R");
         Assert.True(Play.Player.X > 100);
         Assert.Equal(-7, D("side").Depth);
+        Assert.Equal(-1, D("rside").Depth);
     }
 
-    // J24: follows the player with offsets, multipliers, facing, hair offset, copied scale; preSpawn and flag.
+    // J24: follows the player with offsets, multipliers, facing, hair offset, copied scale; preSpawn and flag; the spawn point without a player.
     [Fact]
     public void PlayerAttach() {
         Map(Reg("hat", "<torsanix.playerAttach offsetY=\"-12\" facing=\"true\" hairOffset=\"true\" copyScale=\"true\"/>")
@@ -63,6 +65,10 @@ public class DecalJobsBTests {
         Set("f");
         Play.Run(1);
         Assert.Equal(p.Position, D("fl").Position);
+        p.Die(Vector2.Zero);
+        Play.Run(2);
+        Assert.Null(Play.Player);
+        Assert.Equal(new Vector2(24, 148), D("hat").Position);
     }
 
     // J25: stays at the camera's centre plus the offset; flag gates it.

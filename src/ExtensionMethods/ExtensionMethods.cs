@@ -354,8 +354,7 @@ namespace Celeste.Mod.TorsaNix.ExtensionMethods
                         switch (attribute.variable)
                         {
 
-                            // The attribute is named "amount" but it sets the delay parameter.
-                            case "amount":
+                            case "delay":
                                 delay = float.Parse(attribute.value);
                                 break;
 
@@ -446,13 +445,12 @@ namespace Celeste.Mod.TorsaNix.ExtensionMethods
                 {
                     Player player = decal.SceneAs<Level>().Tracker.GetEntity<Player>();
                     // Without a player, the spawn point nearest the room's bottom-left corner is
-                    // used. That position is only applied when a player exists, because of the
-                    // check below.
+                    // used.
                     Vector2 position = player != null ? player.Position : decal.SceneAs<Level>().Session.GetSpawnPoint(new Vector2(decal.SceneAs<Level>().Bounds.Left, decal.SceneAs<Level>().Bounds.Bottom));
                     position += new Vector2(offsetX, offsetY);
                     // Player state 14 is skipped unless preSpawn is set. During that state the
                     // decal keeps its last position.
-                    if (player != null && (player.StateMachine.state != 14 | preSpawn))
+                    if (player == null || (player.StateMachine.state != 14 | preSpawn))
                     {
                         // A multiplier of 1 tracks the player exactly and 0 leaves the decal at
                         // its authored spot. For example, 0.5 moves it halfway between the two.
@@ -732,6 +730,9 @@ namespace Celeste.Mod.TorsaNix.ExtensionMethods
                 };
             };
 
+            // Relative modes use position instead of time, as from the registry handler.
+            if (relativeX || relativeY) sine = null;
+
             decal.Add(new DepthChange(depthFrom, depthTo, randomize ? sine.Randomize() : sine, updateFlag, relativeX, relativeY));
 
 
@@ -853,16 +854,15 @@ namespace Celeste.Mod.TorsaNix.ExtensionMethods
                 // splitting.
                 if (colors != "") decal.Color = Calc.HexToColor(Calc.Choose(random, colors.Replace(" ", "").Split(',')));
 
-                // Picks one of `rotations` evenly spaced angles. Integer division means 360 / 7
-                // gives 51°. A value of 0 throws a divide-by-zero error.
-                decal.Rotation += Calc.ToRad(random.Next(0, rotations) * (360 / rotations));
+                // Picks one of `rotations` evenly spaced angles.
+                decal.Rotation += Calc.ToRad(random.Next(0, rotations) * (360f / rotations));
 
                 if (animation && decal.textures.Count > 1) decal.Add(new Registry.Components.Randomize());
 
-                // 12 on both ends means the speed is left as authored. The minimum is added to a
-                // random value below the maximum, so from 6 and to 10 gives 6 up to 16. This draw
-                // uses Calc.Random whatever `seeded` says.
-                if (animationSpeedFrom != 12 || animationSpeedTo != 12) decal.AnimationSpeed = Math.Min(animationSpeedFrom, animationSpeedTo) + Calc.NextFloat(Calc.Random, Math.Max(animationSpeedFrom, animationSpeedTo));
+                // 12 on both ends means the speed is left as authored. Otherwise it falls between
+                // the two, so from 6 and to 10 gives 6 up to 10. This draw uses Calc.Random
+                // whatever `seeded` says.
+                if (animationSpeedFrom != 12 || animationSpeedTo != 12) decal.AnimationSpeed = Math.Min(animationSpeedFrom, animationSpeedTo) + Calc.NextFloat(Calc.Random, Math.Abs(animationSpeedTo - animationSpeedFrom));
 
 
 

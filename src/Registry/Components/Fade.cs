@@ -47,14 +47,16 @@ class Fade : Component
                     Distance = Vector2.Distance(player.Position, decal.Position);
 
 				// In this branch alpha rises with distance. For example, with Disappear 16 and
-				// Appear 48, a distance of 32 gives half alpha. Beyond Appear the colour is left
-				// as it was.
+				// Appear 48, a distance of 32 gives half alpha. Beyond Appear the colour is
+				// OrigColor.
 				if(AppearDistance > DisappearDistance)
 				{
 					if(Distance < DisappearDistance)
 						decal.Color *= 0;
 					else if(Distance <= AppearDistance)
 						decal.Color = OrigColor * ((Distance - DisappearDistance) / (AppearDistance - DisappearDistance));
+					else
+						decal.Color = OrigColor;
 				}
 				else
 				{
@@ -62,6 +64,8 @@ class Fade : Component
 						decal.Color *= 0;
 					else if(Distance >= AppearDistance)
 						decal.Color = OrigColor * (1 - (Distance - AppearDistance) / (DisappearDistance - AppearDistance));
+					else
+						decal.Color = OrigColor;
 				}
 			}
 			else
