@@ -148,14 +148,15 @@ public class ControllerJobsTests {
     }
 
     // J40: the type takes the colours (while the flag holds), a booster emits them, and the last
-    // controller to leave restores the first one's originals.
+    // controller to leave, or the scene's end, restores the first one's originals.
     [Fact]
     public void ParticleColor() {
         var t = Booster.P_Appear;
         var orig = (t.Color, t.Color2);
-        Play.Map("<player x=\"64\" y=\"160\"/><booster id=\"2\" x=\"64\" y=\"150\"/>" +
+        string map = "<player x=\"64\" y=\"160\"/><booster id=\"2\" x=\"64\" y=\"150\"/>" +
             E("ParticleColorController", "particleType=\"Booster.P_Appear\" color=\"ff0000ff\" color2=\"0000ffff\"") +
-            E("ParticleColorController", "particleType=\"Booster.P_Appear\" color=\"00ff00ff\" flag=\"f\""));
+            E("ParticleColorController", "particleType=\"Booster.P_Appear\" color=\"00ff00ff\" flag=\"f\"");
+        Play.Map(map);
         Play.Run(100);
         Assert.Same(t, Play.Level.ParticlesBG.LastType);
         Assert.Equal((Color.Red, Color.Blue), (Play.Level.ParticlesBG.LastColor, t.Color2));
@@ -172,15 +173,20 @@ public class ControllerJobsTests {
         controllers[1].RemoveSelf();
         Play.Run(1);
         Assert.Equal(orig, (t.Color, t.Color2));
+        Play.Map(map);
+        Play.Level.End();
+        Assert.Equal(orig, (t.Color, t.Color2));
     }
 
     // J42: the flag follows whether the sprite's texture ends with spritePath (every frame when it has
-    // no digits); the scene's end clears it.
+    // no digits, always when it is empty, in the older copy too); the scene's end clears it.
     [Fact]
     public void PlayerSpriteFlag() {
-        Play.Map(Play.Spawn + E("PlayerSpriteFlagController", "spritePath=\"idle\" flag=\"idle\"") + E("PlayerSpriteFlagController", "spritePath=\"walk03\" flag=\"w3\""));
+        Play.Map(Play.Spawn + E("PlayerSpriteFlagController", "spritePath=\"idle\" flag=\"idle\"") + E("PlayerSpriteFlagController", "spritePath=\"walk03\" flag=\"w3\"") +
+            E("PlayerSpriteFlagController", "flag=\"any\""));
+        Play.Level.Add(new Celeste.Mod.TorsaNix.Entities.PlayerSpriteFlagController(Play.Level.Session.LevelData.Entities.Last(), Vector2.Zero));
         Play.Run(40);
-        Assert.True(Play.Flag("idle"));
+        Assert.True(Play.Flag("idle") && Play.Flag("any"));
         var w3 = Enumerable.Range(0, 20).Select(_ => { Play.Run(1, "R"); return Play.Flag("w3"); }).ToList();
         Assert.False(Play.Flag("idle"));
         Assert.InRange(w3.Count(b => b), 4, 6);

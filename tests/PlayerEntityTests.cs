@@ -113,7 +113,8 @@ public class PlayerEntityTests {
         Assert.Contains("[death] (200,172)", Play.Out);
     }
 
-    // J6: a whirlpool pulls the player in and snaps them to its centre, only while its toggle flag is set.
+    // J6: a whirlpool pulls the player in and snaps them to its centre, only while its toggle flag is
+    // set; walking through its edge and back starts a fresh pull each time.
     [Fact]
     public void WhirlpoolPullsAndSnaps() {
         Start(E("Whirlpool", "x=\"100\" y=\"140\" radius=\"24\" toggleFlag=\"w\""));
@@ -125,6 +126,10 @@ public class PlayerEntityTests {
         Assert.True(Play.Player.Speed.Y < 0);
         Play.Run(110);
         Assert.Equal((new Vector2(100, 147), Vector2.Zero), (Play.Player.Position, Play.Player.Speed));
+        Start(E("Whirlpool", "x=\"100\" y=\"142\" radius=\"8\""));
+        Play.Run(80, "R");
+        Play.Run(90, "L");
+        Assert.True(Play.Player.X < 60);
     }
 
     // J9: the signal crumble block leaves 8x8 pieces that shake, spread, fall and come back once free; oneUse ones go.

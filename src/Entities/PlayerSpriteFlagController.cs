@@ -32,9 +32,9 @@ public class PlayerSpriteFlagController : Entity
                 string texture = entity.Sprite.Texture.AtlasPath;
                 // When the configured path does not end in two digits but the current texture
                 // does, those two digits are stripped so a base name matches every animation
-                // frame; "idle00" becomes "idle". If either path is shorter than two characters,
-                // Substring throws.
-                if (!int.TryParse(spritePath.Substring(spritePath.Length - 2), out int i) && int.TryParse(texture.Substring(texture.Length - 2), out i)) texture = texture.Remove(texture.Length - 2);
+                // frame; "idle00" becomes "idle". A path shorter than two characters does not end
+                // in two digits.
+                if ((spritePath.Length < 2 || !int.TryParse(spritePath.Substring(spritePath.Length - 2), out int i)) && texture.Length >= 2 && int.TryParse(texture.Substring(texture.Length - 2), out i)) texture = texture.Remove(texture.Length - 2);
                 SceneAs<Level>().Session.SetFlag(flag, texture.EndsWith(spritePath));
             }
         }

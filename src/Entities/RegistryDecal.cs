@@ -103,7 +103,7 @@ class RegistryDecal : Decal
                 case "smoke":
                     { CreateSmoke(Vector2.Zero, false); } break;
                 case "solid":
-                    { MakeSolid(0f, 0f, 16f, 16f, 14, 0, true, true); } break;
+                    { MakeSolid(0f, 0f, 16f, 16f, 14, true, true); } break;
                 case "bloom":
                     { Add(new BloomPoint(1f, 1f)); } break;
                 case "light":

@@ -71,7 +71,7 @@ class SelfBooster : Booster
         // faces at the moment the booster is added.
         if (scene.Tracker.GetEntity<Player>() is { } p)
         {
-            indicatorAim = p.Facing == Facings.Right ? MathF.PI : -MathF.PI;
+            indicatorAim = p.Facing == Facings.Right ? 0f : MathF.PI;
         }
         base.Added(scene);
     }

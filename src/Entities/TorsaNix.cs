@@ -405,6 +405,7 @@ namespace Celeste.Mod.TorsaNix.Entities {
                 snapped = false;
                 speedDecayed = false;
             }
+            drawn = false;
             for (int i = 0; i < waves.Count; i++) {
                 waves[i] -= Engine.DeltaTime * 20;
                 // Rings shrink at 20 pixels per second and wrap back to the outer edge, fading out

@@ -44,7 +44,8 @@ public class TorsaNixModule : EverestModule {
 	public override void OnInputInitialize() {
 		base.OnInputInitialize();
 		// A separate grab button built from the game's grab binding, with 0.1 s first-repeat and
-		// 0.2 s repeat timings.
+		// 0.2 s repeat timings. The button from an earlier initialization is deregistered first.
+		GrabButton?.Deregister();
 		GrabButton = new VirtualButton(Input.Grab.Binding, Input.Gamepad, 0.1f, 0.2f);
 	}
 

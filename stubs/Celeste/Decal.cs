@@ -111,10 +111,6 @@ namespace Celeste {
         // A Solid of w x h whose top-left is the decal's position plus (x, y).
         public void MakeSolid(float x, float y, float w, float h, int surfaceSoundIndex, bool blockWaterfalls, bool safe) =>
             On.Celeste.Decal.MakeSolidHooks.Chain(static (s, a, b, c, d, e, f, g) => s.BodyMakeSolid(a, b, c, d, e, f, g))(this, x, y, w, h, surfaceSoundIndex, blockWaterfalls, safe);
-        // The mod also calls an eight-argument MakeSolid with an extra int (it passes 0); what that int
-        // means is not known from the callers, so it is dropped and the hooked overload runs.
-        public void MakeSolid(float x, float y, float w, float h, int surfaceSoundIndex, int extra, bool blockWaterfalls, bool safe) =>
-            MakeSolid(x, y, w, h, surfaceSoundIndex, blockWaterfalls, safe);
         private void BodyMakeSolid(float x, float y, float w, float h, int surfaceSoundIndex, bool blockWaterfalls, bool safe) {
             Record("MakeSolid", $"x={x} y={y} w={w} h={h} surfaceSoundIndex={surfaceSoundIndex} blockWaterfalls={blockWaterfalls} safe={safe}");
             solid = new Solid(Position + new Vector2(x, y), w, h, safe);

@@ -36,6 +36,7 @@ namespace Monocle {
     public abstract class VirtualInput {
         internal static readonly List<VirtualInput> All = new();
         protected VirtualInput() { All.Add(this); }
+        public void Deregister() => All.Remove(this);
         public abstract void Update();
     }
 

@@ -81,20 +81,26 @@ public class ParticleColorController : Entity
   }
 
   /// <summary>
-  /// If another controller still targets the same type, it inherits this one's saved originals and
-  /// this one does not restore. That way the last controller to leave puts back the colours from
-  /// before the first one arrived.
+  /// If another controller still targets the same type, this one does not restore, and those added
+  /// after it inherit its saved originals (an earlier one keeps its own). That way the last
+  /// controller to leave puts back the colours from before the first one arrived.
   /// </summary>
   public override void Removed(Scene scene)
   {
     bool noPrev = false;
+    bool after = false;
     foreach (ParticleColorController controller in scene.Tracker.GetEntities<ParticleColorController>())
     {
-      if (controller.targetType == this.targetType && controller != this)
+      if (controller == this)
+        after = true;
+      else if (controller.targetType == this.targetType)
       {
         noPrev = true;
-        controller.prevColor = this.prevColor;
-        controller.prevColor2 = this.prevColor2;
+        if (after)
+        {
+          controller.prevColor = this.prevColor;
+          controller.prevColor2 = this.prevColor2;
+        }
       }
     }
     if (!noPrev)
@@ -106,13 +112,23 @@ public class ParticleColorController : Entity
   }
 
   /// <summary>
-  /// On scene end every controller restores unconditionally, so the shared type is not left
-  /// recoloured in the next scene.
+  /// On scene end the earliest controller on the type restores the originals it saved, so the
+  /// shared type is not left recoloured in the next scene; later ones saved an earlier recolour.
   /// </summary>
   public override void SceneEnd(Scene scene)
   {
-    this.targetType.Color = this.prevColor;
-    this.targetType.Color2 = this.prevColor2;
+    foreach (ParticleColorController controller in scene.Tracker.GetEntities<ParticleColorController>())
+    {
+      if (controller.targetType == this.targetType)
+      {
+        if (controller == this)
+        {
+          this.targetType.Color = this.prevColor;
+          this.targetType.Color2 = this.prevColor2;
+        }
+        break;
+      }
+    }
     base.SceneEnd(scene);
   }
 

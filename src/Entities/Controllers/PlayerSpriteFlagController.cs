@@ -29,9 +29,9 @@ public class PlayerSpriteFlagController : Entity
       string path = sprite.Sprite.Texture.AtlasPath;
       int num;
       // Texture paths end in a two-digit frame number, such as "idle00". When spritePath does not
-      // itself end in two digits, those digits are dropped so "idle" matches every frame. Both
-      // Substring calls throw for strings shorter than 2 characters.
-      if (!int.TryParse(this.spritePath.Substring(this.spritePath.Length - 2), out num) && int.TryParse(path.Substring(path.Length - 2), out num))
+      // itself end in two digits, those digits are dropped so "idle" matches every frame. A path
+      // shorter than 2 characters does not end in two digits.
+      if ((this.spritePath.Length < 2 || !int.TryParse(this.spritePath.Substring(this.spritePath.Length - 2), out num)) && path.Length >= 2 && int.TryParse(path.Substring(path.Length - 2), out num))
         path = path.Remove(path.Length - 2);
       this.SceneAs<Level>().Session.SetFlag(this.flag, path.EndsWith(this.spritePath));
     }
